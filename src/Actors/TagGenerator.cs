@@ -217,8 +217,8 @@ namespace NationalInstruments.Skyline.SmConsole.Actors
                 return;
             }
 
-            // Stopping a generator child also ends its repeating timer, since that timer only
-            // sends to the stopped actor.
+            // Stopping a generator child also ends its repeating timer, which the generator
+            // cancels in PostStop.
             StopGenerators();
             _generating = false;
             Sender.Tell(new StopGeneratingResponse(true, "Generation stopped"));
@@ -290,6 +290,7 @@ namespace NationalInstruments.Skyline.SmConsole.Actors
         private int _numMessagesSentThisReportingInterval;
         private readonly bool _verbose;
         private DateTime _lastUpdateTime;
+        private ICancelable _cancelable;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="TagGenerator"/> class.
@@ -394,14 +395,20 @@ namespace NationalInstruments.Skyline.SmConsole.Actors
                 Console.WriteLine(
                     "Starting Generator for tag '{0}'", _tagName);
             }
-            // The cancelable handle is discarded, so the timer runs until this actor stops. Each
-            // StartGenerating adds another timer, which raises the generation rate.
-            Context.System.Scheduler.ScheduleTellRepeatedlyCancelable(
+            // The handle is kept so PostStop can cancel the timer, which the scheduler would
+            // otherwise fire on after this actor stops. The coordinator sends StartGenerating once.
+            _cancelable = Context.System.Scheduler.ScheduleTellRepeatedlyCancelable(
                 _millisecondsDelay,
                 _millisecondsDelay,
                 Self,
                 _generateMessage,
                 Self);
+        }
+
+        /// <inheritdoc/>
+        protected override void PostStop()
+        {
+            _cancelable?.Cancel();
         }
 
         [SuppressMessage("Globalization", "CA1305:Specify IFormatProvider", Justification = "Suppressed to enable code analysis ruleset. Evaluate and potentially fix.")]
