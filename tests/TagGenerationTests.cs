@@ -22,6 +22,7 @@ namespace NationalInstruments.Skyline.SmConsole.Tests
     /// </summary>
     public class TagGenerationTests : Akka.TestKit.Xunit2.TestKit
     {
+        private const string SenderLine = @"\d+ sends / \d+ update values / Execute Time = \d+ msecs";
         private readonly StringWriter _printed = new StringWriter();
         private readonly TextWriter _console;
         private readonly TextWriter _standardOutput = System.Console.Out;
@@ -146,6 +147,23 @@ namespace NationalInstruments.Skyline.SmConsole.Tests
             AwaitPrinted(">>> Sends Match Generates", 2);
 
             Assert.Single(Regex.Matches(Printed, "Behind"));
+        }
+
+        [Fact]
+        public async Task VerboseStartTurnsOnTheSendersReportsAndPlainStartTurnsThemOff()
+        {
+            Run("start -n 2 -u 3 -i 100 -v");
+            AwaitPrinted(SenderLine);
+            Assert.Contains("Starting Generator for tag 'tag_1'", Printed);
+            Run("stop");
+
+            Run("start -n 2 -i 100");
+            // The sender has taken the start's setting once it answers an Identify sent after it.
+            await Sys.ActorSelection("/user/TagGeneratorCoordinator/TagSender").Ask<ActorIdentity>(new Identify(null));
+            var seen = Printed.Length;
+            ExpectNoMsg(TimeSpan.FromMilliseconds(1500));
+
+            Assert.DoesNotMatch(SenderLine, Printed.Substring(seen));
         }
 
         /// <summary>Makes the command through its Factory, as the shell does, and hands it each message.</summary>

@@ -196,6 +196,7 @@ namespace NationalInstruments.Skyline.SmConsole.Actors
             // The detector is told to start before any generator runs, so the cleared totals are
             // not lost to early counts. No reply is awaited.
             _generateTooFastDetector.Ask<bool>(new GenerateTooFastDetector.StartGenerating());
+            _tagSender.Tell(new TagSender.SetVerbose(message.Options.Verbose));
             StartGenerators(message.Options);
             // Set only after every generator is created. A throw during creation leaves the flag
             // false while some generators may already exist.
