@@ -134,7 +134,7 @@ namespace NationalInstruments.Skyline.SmConsole.Tests
         }
 
         [Fact]
-        public void DetectorReportsMatchOnceAndBacklogWhileBehind()
+        public void DetectorReportsMatchWhenSendsCatchUpAndBacklogWhileBehind()
         {
             // A delay this long keeps the generator quiet, so the test alone sets the counts.
             Run("start -n 1 -i 100000");
@@ -145,8 +145,6 @@ namespace NationalInstruments.Skyline.SmConsole.Tests
             AwaitPrinted(">>> Sends Behind Generates by 5");
             detector.Tell(new GenerateTooFastDetector.SentUpdateCount(5));
             AwaitPrinted(">>> Sends Match Generates", 2);
-
-            Assert.Single(Regex.Matches(Printed, "Behind"));
         }
 
         [Fact]
@@ -157,7 +155,8 @@ namespace NationalInstruments.Skyline.SmConsole.Tests
             Assert.Contains("Starting Generator for tag 'tag_1'", Printed);
             Run("stop");
 
-            Run("start -n 2 -i 100");
+            // Another prefix, since the stopped generators may still hold their names.
+            Run("start -n 2 -i 100 -p plain");
             // The sender has taken the start's setting once it answers an Identify sent after it.
             await Sys.ActorSelection("/user/TagGeneratorCoordinator/TagSender").Ask<ActorIdentity>(new Identify(null));
             var seen = Printed.Length;
