@@ -45,7 +45,7 @@ namespace NationalInstruments.Skyline.SmConsole.Actors
             });
             // Counts are not cleared on stop, so later sent counts can still shrink a backlog left
             // at the stop.
-            Receive<StopGenerating>(m => _generating = false);
+            Receive<StopGenerating>(m => { _generating = false; });
             Receive<GeneratedUpdateCount>(m => Handle(m));
             Receive<SentUpdateCount>(m => Handle(m));
             Receive<CheckUpdateCounts>(m => HandleCheckUpdateCounts());
