@@ -118,7 +118,7 @@ namespace NationalInstruments.Skyline.SmConsole.Tests
         public async Task StopLeavesNoGeneratorTimerFiring()
         {
             Run("start -n 2 -i 10");
-            var generators = (await Task.WhenAll(new[] { "tag_0", "tag_1" }
+            var generators = (await Task.WhenAll(new[] { "tag_0-1", "tag_1-1" }
                 .Select(name => Sys.ActorSelection("/user/TagGeneratorCoordinator/" + name).ResolveOne(TimeSpan.FromSeconds(5)))))
                 .ToList();
             var watcher = CreateTestProbe();
@@ -155,7 +155,6 @@ namespace NationalInstruments.Skyline.SmConsole.Tests
             Assert.Contains("Starting Generator for tag 'tag_1'", Printed);
             Run("stop");
 
-            // Another prefix, since the stopped generators may still hold their names.
             Run("start -n 2 -i 100 -p plain");
             // The sender has taken the start's setting once it answers an Identify sent after it.
             await Sys.ActorSelection("/user/TagGeneratorCoordinator/TagSender").Ask<ActorIdentity>(new Identify(null));

@@ -18,6 +18,7 @@ namespace NationalInstruments.Skyline.SmConsole.Actors
         private readonly List<IActorRef> _generators;
         private readonly IActorRef _tagSender;
         private bool _generating;
+        private int _startCount;
         private readonly IActorRef _generateTooFastDetector;
 
         /// <summary>
@@ -237,6 +238,9 @@ namespace NationalInstruments.Skyline.SmConsole.Actors
             // One shared Random seeds each generator, so each tag gets its own random sequence
             // without separate Random instances started at the same clock tick.
             var random = new Random();
+            // Stopped generators hold their names until they have terminated, so each start adds
+            // its own count to the actor names, and a start right after a stop reuses none.
+            _startCount++;
             // Tag numbers cover [StartingTagIndex, StartingTagIndex + NumberOfTags). For example,
             // start 10 and count 3 gives prefix_10, prefix_11, prefix_12. A count of zero or less
             // creates no generators.
@@ -255,7 +259,7 @@ namespace NationalInstruments.Skyline.SmConsole.Actors
                             options.InterTagDelayMilliseconds,
                             options.Verbose,
                             random.Next())),
-                    options.TagPrefix + "_" + tagNumber);
+                    options.TagPrefix + "_" + tagNumber + "-" + _startCount);
                 _generators.Add(generator);
                 generator.Tell(new TagGenerator.StartGenerating());
             }
