@@ -118,8 +118,7 @@ namespace NationalInstruments.Skyline.SmConsole
         {
             // Initialize and Shutdown bracket Run, so a parse failure still reaches Shutdown.
             SystemControl.Initialize();
-            var s = new SmConsoleProgram();
-            int returnValue = s.Run(args);
+            int returnValue = new SmConsoleProgram().Run(args);
             SystemControl.Shutdown();
             return returnValue;
         }
