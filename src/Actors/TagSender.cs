@@ -98,7 +98,7 @@ namespace NationalInstruments.Skyline.SmConsole.Actors
             {
                 // The update count and execute time reflect only this tick, not the whole
                 // reporting interval.
-                System.Console.WriteLine("{0} sends / {1} update values / Execute Time = {2} msecs", new object[] { _numMessagesSentThisReportingInterval, updateCount, Environment.TickCount - executeTime });
+                System.Console.WriteLine("{0} sends / {1} update values / Execute Time = {2} msecs", _numMessagesSentThisReportingInterval, updateCount, Environment.TickCount - executeTime);
                 _lastConsoleWriteTime = Environment.TickCount;
                 _numMessagesSentThisReportingInterval = 0;
             }
