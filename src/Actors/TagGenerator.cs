@@ -35,7 +35,7 @@ namespace NationalInstruments.Skyline.SmConsole.Actors
             _generating = false;
             _generateTooFastDetector = Context.ActorOf(Props.Create(() => new GenerateTooFastDetector()), "GenerateTooFastDetector");
             // The detector is created first because the sender is built with a reference to it.
-            _tagSender = Context.ActorOf(Props.Create(() => new TagSender(_generateTooFastDetector)), "TagSender");
+            _tagSender = Context.ActorOf(Props.Create(() => new TagSender(_generateTooFastDetector)), TagSender.ModuleName);
 
             Receive<StatusRequest>(m => HandleStatusRequest());
             Receive<StartGeneratingRequest>(m => Handle(m));
