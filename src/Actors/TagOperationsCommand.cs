@@ -134,7 +134,7 @@ namespace NationalInstruments.Skyline.SmConsole.Actors
         /// </summary>
         private static void DisplayUsage()
         {
-            string[] val =
+            string[] usageLines =
             {
                 "Usage: tag <operation> [operation parameters]",
                 string.Empty,
@@ -157,7 +157,7 @@ namespace NationalInstruments.Skyline.SmConsole.Actors
                 string.Empty
             };
 
-            val.ForEach(Console.WriteLine);
+            usageLines.ForEach(Console.WriteLine);
         }
 
         /// <summary>
